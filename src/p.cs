@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no members in this code.
+/// </summary>
+class p {
+}
