@@ -43,6 +43,8 @@ public class App {
 		DevPanel.Log("Built: " + Build.datetime + " (" + Build.developerID + ")");
 		DevPanel.showOnHoldingSettingsButton = false;
 		DevPanel.SetWidthFraction(1.0f);
+		Events.Listen("events_app_pause", OnPause);
+		Events.Listen("events_app_resume", OnResume);
 	}
 
 //-----

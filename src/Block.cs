@@ -71,8 +71,9 @@ public class Block {
 			return;
 		if (!collapsible)
 			return;
-		collapsing = true;
 		SetTile(BlockType.earth);
+		// Set after SetTile, whose reset would clear it.
+		collapsing = true;
 		block.FindChild("healthy").SetActive(false);
 		block.FindChild("decay").SetActive(false);
 		block.FindChild("collapse").SetActive(true);

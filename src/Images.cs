@@ -61,11 +61,11 @@ public static class Images
 			if (persistentDataOnly)
 			{
 				if (File.Exists(id)) {
-					isMissing = true;
+					isMissing = false;
 					isDownloaded = true;
 				}
 				else {
-					isMissing = false;
+					isMissing = true;
 					isDownloaded = true;
 				}
 			}
@@ -116,8 +116,7 @@ public static class Images
 			Events.Forget( "events_update" , this.OnUpdate );
 			isDownloading = false;
 			if ( !string.IsNullOrEmpty( www.error ) ) {
-				// This log shows base URL plus id even when a per-image url was used.
-				DevPanel.Log("Images: Failed to download " + Images.baseURL + id + ": " + www.error);
+				DevPanel.Log("Images: Failed to download " + www.url + ": " + www.error);
 				isMissing = true;
 				return;
 			}

@@ -8,5 +8,6 @@ public class Init : MonoBehaviour {
 	void Start () {
 		// Accessing App.inst here runs the one-time App setup.
 		App.inst.create ();
+		App.inst.StartApp ();
 	}
 }

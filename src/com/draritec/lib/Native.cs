@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace com.draritec.lib {
+	public static class Native {
+		public static void Buzz() {
+			Handheld.Vibrate();
+		}
+	}
+}
