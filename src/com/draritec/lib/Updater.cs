@@ -24,6 +24,7 @@ namespace com.draritec.lib {
 			this.OnDataParsed = onDataParsed;
 			this.updateURL = updateURL;
 			this.addCacheBuster = addCacheBuster;
+			this.postData = postData;
 
 			// After a build change the cache is replaced by defaultJSON, so data from an older
 			// build is never parsed.
