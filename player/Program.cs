@@ -71,7 +71,7 @@ public static class Player {
 			EngineHost.Touch(0, TouchPhase.Began, centre);
 			EngineHost.Step(1f / 60);
 			EngineHost.Touch(0, TouchPhase.Ended, centre);
-			EngineHost.Step(1f / 60);
+			Wait(2f / 60);		// The frame of the tap, and one for a scene it loads to start
 			break;
 		case "drag":
 			int x = int.Parse(w[1]), y = int.Parse(w[2]);

@@ -29,7 +29,10 @@ public class GameTests {
 	/// <summary>Taps into the game: its scene is built, its Start not yet run.</summary>
 	static void ToGame(string[] map) {
 		ToIntro(map);
-		Player.Run("tap");
+		EngineHost.Touch(0, TouchPhase.Began, Vector2.zero);
+		EngineHost.Step(1f / 60);
+		EngineHost.Touch(0, TouchPhase.Ended, Vector2.zero);
+		EngineHost.Step(1f / 60);
 	}
 
 	static void Play(string[] map) {
