@@ -147,8 +147,9 @@ namespace UnityEngine {
 		}
 
 		static void Touching((Collider2D, Collider2D) pair, string message) {
-			if (pair.Item1 != null && pair.Item2 != null) Send(pair.Item1.gameObject, message, pair.Item2);
-			if (pair.Item1 != null && pair.Item2 != null) Send(pair.Item2.gameObject, message, pair.Item1);
+			if (pair.Item1 == null || pair.Item2 == null) return;
+			Send(pair.Item1.gameObject, message, pair.Item2);
+			Send(pair.Item2.gameObject, message, pair.Item1);
 		}
 
 		static void Send(GameObject g, string message, object argument) {
