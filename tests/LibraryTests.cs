@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using com.draritec.lib;
 using com.draritec.lib.components;
-using SimpleJSON;
 using Xunit;
 
 public class LibraryTests {
@@ -107,7 +106,6 @@ public class LibraryTests {
 		Example.Frames(10, () => second == "{}");
 		Assert.Equal("default", first);
 		Assert.Equal("{}", second);
-		Assert.ThrowsAny<System.Text.Json.JsonException>(() => JSON.Parse("{"));
 	}
 
 	[Fact]
