@@ -98,6 +98,11 @@ public class Block {
 	}
 	
 	public void SetTile(BlockType tile) {
+		// Read before the object is replaced: the tribe set on its Spawner, and whether the tile is
+		// only rebuilt as itself (a combine with no rule).
+		Spawner oldSpawner = block.GetComponent<Spawner>();
+		int oldTribe = oldSpawner != null ? oldSpawner.tribe : tribe;
+		bool rebuilt = this.tile == tile;
 		ResetBlock();
 		this.tile = tile;
 		// Prefabs are loaded by enum name, so each BlockType needs a matching asset under
@@ -127,14 +132,16 @@ public class Block {
 			collapsible = false;
 			break;
 		case BlockType.spawner:
-			tribe = tribeIdx;
-			block.GetComponent<Spawner>().tribe = tribeIdx;
+			if (!rebuilt)
+				tribe = tribeIdx;
+			block.GetComponent<Spawner>().tribe = tribe;
 			block.GetComponent<Spawner>().spawner = this;
 			decaying = false;
 			collapsible = false;
 			// Static, so spawners get tribes 0,1,2,3,0… in the order they are set, carrying over
-			// between game scenes.
-			tribeIdx = (tribeIdx + 1) % 4;
+			// between game scenes; a rebuilt spawner keeps its tribe.
+			if (!rebuilt)
+				tribeIdx = (tribeIdx + 1) % 4;
 			break;
 		case BlockType.flowerblue:
 			maxHealth = 15;
@@ -150,9 +157,10 @@ public class Block {
 			decaying = false;
 			break;
 		case BlockType.hut:
-			// A hut keeps the tribe already set on its own Spawner and doesn't advance tribeIdx.
-			int t = block.GetComponent<Spawner>().tribe;
+			// A hut keeps the tribe set on the Spawner it replaces and doesn't advance tribeIdx.
+			int t = oldTribe;
 			tribe = t;
+			block.GetComponent<Spawner>().tribe = t;
 			block.GetComponent<Spawner>().spawner = this;
 			block.GetComponent<Spawner>().spawnEvery = Maths.RandomFloat(10f, 13f);
 			decaying = false;
@@ -191,7 +199,7 @@ public class Block {
 			SetHealthy(true);
 	}
 
-	public int sortingLayer { get { return GetSortingLayer(block.name); } }
+	public int sortingLayer { get { return GetSortingLayer(tile.ToString()); } }
 
 	static public int GetSortingLayer(string tileName) {
 		switch (tileName) {

@@ -60,13 +60,13 @@ public static class Images
 
 			if (persistentDataOnly)
 			{
-				if (File.Exists(id)) {
+				if (File.Exists(Path.Combine(Application.persistentDataPath, id))) {
 					isMissing = false;
 					isDownloaded = true;
 				}
 				else {
 					isMissing = true;
-					isDownloaded = true;
+					isDownloaded = false;
 				}
 			}
 

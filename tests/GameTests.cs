@@ -202,7 +202,14 @@ public class GameTests {
 
 	[Fact]
 	public void SpawnersAndHutsSpawnTheirTribeUntilGone() {
-		Play(Map("10,10,p", "20,10,h"));
+		ToGame(Map("10,10,p", "20,10,h"));
+		GameObject.Find("Level").Children().First(o => o.name == "hut").GetComponent<Spawner>().tribe = 2;
+		Player.Wait(0.05f);
+		int tribe = At(10, 10).tribe;
+		// Combines with no rule rebuild both; each keeps its tribe.
+		Player.Run("drag 10 10 right");
+		Player.Run("drag 20 10 right");
+		Assert.Equal((tribe, 2), (At(10, 10).tribe, At(20, 10).tribe));
 		Player.Wait(3.2f);
 		Person[] people = Game.inst.level.GetComponentsInChildren(typeof(Person)).Cast<Person>().ToArray();
 		Assert.True(people.Length >= 2);

@@ -55,22 +55,21 @@ public class LibraryTests {
 	public void ImagesQueueSkipsLocalImagesAndMarksUnreachableOnesMissing() {
 		using LocalServer server = Serve("/other/c.png", null);
 		File.WriteAllBytes(Path.Combine(Setup.streaming, "bundled.png"), logo);
-		string kept = Path.Combine(Application.persistentDataPath, "kept.png");
 		Directory.CreateDirectory(Application.persistentDataPath);
-		File.WriteAllBytes(kept, logo);
+		File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "kept.png"), logo);
 		Images.Init();
 		Images.SetBaseURL(null);
 		Images.Register("bundled.png");
 		Images.Register("nowhere.png");
-		Images.RegisterPersistentData(kept);
-		Images.RegisterPersistentData(kept + ".gone");
+		Images.RegisterPersistentData("kept.png");
+		Images.RegisterPersistentData("gone.png");
 		Images.Register("c.png", false, server.url + "other/c.png");
 		Images.Register("d.png", false, server.url + "other/d.png");
 		string log = Setup.Log(() => Example.Frames(10, () => Images.GetInfo("c.png").isDownloaded && Images.GetInfo("d.png").isMissing));
 		Assert.True(Images.GetInfo("bundled.png").isStreamingAsset);
 		Assert.True(Images.GetInfo("nowhere.png").isMissing);
-		Assert.False(Images.GetInfo(kept).isMissing);
-		Assert.True(Images.GetInfo(kept + ".gone").isMissing);
+		Assert.False(Images.GetInfo("kept.png").isMissing);
+		Assert.Equal((true, false), (Images.GetInfo("gone.png").isMissing, Images.GetInfo("gone.png").isDownloaded));
 		Assert.Equal(2, server.requests);
 		Assert.Contains("Failed to download " + server.url + "other/d.png: 404", log);
 		Texture loaded = null;
@@ -90,6 +89,7 @@ public class LibraryTests {
 		updater.CheckRepeatedly(1f / 30);
 		Example.Frames(10, () => server.requests == 3);
 		Assert.Equal(3, server.requests);
+		Assert.StartsWith("POST /u.json?r=", server.lastRequest);
 		updater.CheckRepeatedly(0);
 		Example.Frames(1.5f, null);
 		updater.CheckNow();
