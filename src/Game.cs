@@ -260,28 +260,27 @@ public class Game : MonoBehaviour {
 		
 		Block.BlockType destA = blockA.tile;
 		Block.BlockType destB = blockB.tile;
-		// These hold each tile's new healthy state; they start as the current one, and false makes
-		// the result show decay.
-		bool destAunhealthy = blockA.healthy;
-		bool destBunhealthy = blockB.healthy;
+		// Each tile's new healthy state starts as its current one; false makes the result show decay.
+		bool destAhealthy = blockA.healthy;
+		bool destBhealthy = blockB.healthy;
 		
 		switch (blockA.tile) {
 		case Block.BlockType.earth:
 			if (blockB.tile == Block.BlockType.water) {
 				destB = Block.BlockType.earth;
-				destAunhealthy = destBunhealthy = false;
+				destAhealthy = destBhealthy = false;
 			}
 			if (blockB.tile == Block.BlockType.earth) {
 				destA = Block.BlockType.sand;
-				destAunhealthy = false;
+				destAhealthy = false;
 				// Chances: 0.8×0.45 = 36% red, 0.8×0.55 = 44% blue, 20% sunflower.
 				destB = Maths.RandomChance(0.8f) ? (Maths.RandomChance(0.45f) ? Block.BlockType.flowerred : Block.BlockType.flowerblue) : Block.BlockType.sunflower;
 			}
 			if (blockB.tile == Block.BlockType.sand) {
 				destA = Block.BlockType.earth;
-				destAunhealthy = false;
+				destAhealthy = false;
 				destB = Block.BlockType.earth;
-				destBunhealthy = false;
+				destBhealthy = false;
 			}
 			break;
 			
@@ -359,11 +358,11 @@ public class Game : MonoBehaviour {
 			if (blockB.tile == Block.BlockType.sand) {
 				destA = Block.BlockType.water;
 				destB = Block.BlockType.earth;
-				destBunhealthy = false;
+				destBhealthy = false;
 			}
 			if (blockB.tile == Block.BlockType.water) {
 				destB = Block.BlockType.sand;
-				destBunhealthy = false;
+				destBhealthy = false;
 			}
 			break;
 			
@@ -388,8 +387,8 @@ public class Game : MonoBehaviour {
 		// unmatched pair keeps its types but is still rebuilt at full health.
 		blockA.SetTile(destA);
 		blockB.SetTile(destB);
-		blockA.SetHealthy(destAunhealthy);
-		blockB.SetHealthy(destBunhealthy);
+		blockA.SetHealthy(destAhealthy);
+		blockB.SetHealthy(destBhealthy);
 	}
 
 	/// <summary>
