@@ -158,9 +158,8 @@ public class Block {
 			break;
 		case BlockType.hut:
 			// A hut keeps the tribe set on the Spawner it replaces and doesn't advance tribeIdx.
-			int t = oldTribe;
-			tribe = t;
-			block.GetComponent<Spawner>().tribe = t;
+			tribe = oldTribe;
+			block.GetComponent<Spawner>().tribe = tribe;
 			block.GetComponent<Spawner>().spawner = this;
 			block.GetComponent<Spawner>().spawnEvery = Maths.RandomFloat(10f, 13f);
 			decaying = false;
