@@ -125,7 +125,7 @@ namespace com.draritec.lib {
 			if (existingTrackCollisions != null) {
 				// Collision tracking moves to the physics object because collisions now happen
 				// there, not on the UI item.
-				components.TrackCollisions trackCollisions = physicsItem.AddComponent<components.TrackCollisions>();
+				physicsItem.AddComponent<components.TrackCollisions>();
 				Object.Destroy(existingTrackCollisions);
 			}
 
