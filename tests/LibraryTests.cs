@@ -81,7 +81,7 @@ public class LibraryTests {
 	public void UpdaterHandsOnDefaultThenFetchedJsonAndRepeats() {
 		using LocalServer server = Serve("/u.json", "{\"m\": \"fetched\"}");
 		string seen = null;
-		Updater updater = new Updater("job10", server.url + "u.json", "{\"m\": \"default\"}", node => seen = node["m"].Value, true, Encoding.UTF8.GetBytes("x"));
+		Updater updater = new Updater("news", server.url + "u.json", "{\"m\": \"default\"}", node => seen = node["m"].Value, true, Encoding.UTF8.GetBytes("x"));
 		Assert.Equal("default", seen);
 		Example.Frames(10, () => seen == "fetched");
 		Assert.Equal("fetched", seen);
