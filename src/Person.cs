@@ -99,7 +99,7 @@ public class Person : MonoBehaviour {
 	void BounceOffBlock(Block block) {
 		// Undo this frame's step, using the same speed multiplier as Update, so the walker leaves
 		// the overlap before turning.
-		transform.localPosition = transform.localPosition - walkSpeed * walkDir * UnityEngine.Time.deltaTime * (murderous ? murderousWalkMultiplier : 1);
+		transform.localPosition = transform.localPosition - walkSpeed * walkDir * Time.deltaTime * (murderous ? murderousWalkMultiplier : 1);
 		Vector2 diff = (Vector2)block.block.transform.localPosition + Game.halfBlock - (Vector2)transform.localPosition;
 		// Flip the axis along which the block centre lies farther away, and give the other axis a
 		// random value before normalizing.
