@@ -132,16 +132,16 @@ public class Block {
 			collapsible = false;
 			break;
 		case BlockType.spawner:
-			if (!rebuilt)
+			// Static, so spawners get tribes 0,1,2,3,0… in the order they are set, carrying over
+			// between game scenes; a rebuilt spawner keeps its tribe.
+			if (!rebuilt) {
 				tribe = tribeIdx;
+				tribeIdx = (tribeIdx + 1) % 4;
+			}
 			block.GetComponent<Spawner>().tribe = tribe;
 			block.GetComponent<Spawner>().spawner = this;
 			decaying = false;
 			collapsible = false;
-			// Static, so spawners get tribes 0,1,2,3,0… in the order they are set, carrying over
-			// between game scenes; a rebuilt spawner keeps its tribe.
-			if (!rebuilt)
-				tribeIdx = (tribeIdx + 1) % 4;
 			break;
 		case BlockType.flowerblue:
 			maxHealth = 15;
